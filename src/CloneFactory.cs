@@ -118,9 +118,8 @@ namespace VALNEVIK.ARLive.Dynamic
                     if (sourcePropertyInfo.PropertyType == typeof (Binary) &&
                         destinationPropertyInfo.PropertyType == typeof (byte[]))
                     {
-                        // Reads the fixed property "ChangeCtr" on the source, not the matched
-                        // property, and turns its Binary into a byte array.
-                        var method = GetToArrayExpression(expSource, sourcePropertyInfo, "ChangeCtr");
+                        // Reads the matched source property and turns its Binary into a byte array.
+                        var method = GetToArrayExpression(expSource, sourcePropertyInfo, sourcePropertyInfo.Name);
 
                         return Expression.Assign(Expression.Property(expDestination, destinationPropertyInfo), method);
                     }
