@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using VALNEVIK.ARLive.Dynamic.Resolver;
 using Xunit;
 
@@ -49,6 +50,11 @@ namespace VALNEVIK.ARLive.Dynamic.Tests
             Assert.Same(ordered, NameResolverExtensions.GetOrderedDynamicTypeAssemblyName(typeof (IOrder))
                 .ResolveAssembly(typeof (ARLiveDynamicType<>)));
             Assert.Null(resolve(null, new ResolveEventArgs(typeof (Assert).Assembly.FullName)));
+
+            // The contract's assembly "System" is found by its whole simple name, not by the
+            // "System.Core" loaded before it.
+            var notifying = ARLiveDynamicType<INotifyPropertyChanged>.NewInstance().GetType().Assembly;
+            Assert.Same(notifying, resolve(null, new ResolveEventArgs(notifying.FullName)));
         }
     }
 }

@@ -91,12 +91,12 @@ namespace VALNEVIK.ARLive.Dynamic.Resolver
                 
                 dynamicTypePackedClassName.Unpack(out typeName, out huxleyAssemblyName);
 
-                // This matches on a name prefix and throws if no loaded assembly matches, so the
+                // This matches on the simple name and throws if no loaded assembly matches, so the
                 // contract assembly must already be loaded.
                 var huxleyAssemblyPath =
                     AppDomain.CurrentDomain
                              .GetAssemblies()
-                             .First(g => g.FullName.StartsWith(huxleyAssemblyName));
+                             .First(g => g.GetName().Name == huxleyAssemblyName);
 
                 var type = Type.GetType(string.Format("{0}, {1}", typeName
                                                         , huxleyAssemblyPath.FullName));
