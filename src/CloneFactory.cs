@@ -39,14 +39,14 @@ namespace VALNEVIK.ARLive.Dynamic
                     ParameterExpression rightInstanceParameterExpression)
                 {
                     return GetPropertyAssignmentExpression(typeof (TDestination), property,
-                        leftInstanceParameterExpression, rightInstanceParameterExpression, PopertiesToIgnore);
+                        leftInstanceParameterExpression, rightInstanceParameterExpression, PropertiesToIgnore);
                 }
 
                 /// <summary>
                 /// Shared by every caller of this triple and set just before each map, so
                 /// concurrent copies with different ignore lists can see each other's list.
                 /// </summary>
-                public IEnumerable<string> PopertiesToIgnore { get; set; }
+                public IEnumerable<string> PropertiesToIgnore { get; set; }
             }
 
             /// <summary>
@@ -119,9 +119,9 @@ namespace VALNEVIK.ARLive.Dynamic
                         destinationPropertyInfo.PropertyType == typeof (byte[]))
                     {
                         // Reads the matched source property and turns its Binary into a byte array.
-                        var method = GetToArrayExpression(expSource, sourcePropertyInfo, sourcePropertyInfo.Name);
+                        var toArrayCall = GetToArrayExpression(expSource, sourcePropertyInfo, sourcePropertyInfo.Name);
 
-                        return Expression.Assign(Expression.Property(expDestination, destinationPropertyInfo), method);
+                        return Expression.Assign(Expression.Property(expDestination, destinationPropertyInfo), toArrayCall);
                     }
 
                     if (sourcePropertyInfo.PropertyType == typeof (byte[]) &&
@@ -157,12 +157,12 @@ namespace VALNEVIK.ARLive.Dynamic
                                 Type.EmptyTypes);
                             getValue = Expression.Call(getValue, getValueOrDefault);
                         }
-                        var sourceObject = destinationPropertyInfo.PropertyType.GetPublicProperties()
+                        var valueProperty = destinationPropertyInfo.PropertyType.GetPublicProperties()
                             .SingleOrDefault(
                                 g => string.Compare(g.Name, "Value", StringComparison.OrdinalIgnoreCase) == 0 && g.CanWrite);
-                        if (sourceObject != null)
+                        if (valueProperty != null)
                         {
-                            return Expression.Assign(Expression.Property(Expression.Property(expDestination, destinationPropertyInfo), sourceObject), getValue);
+                            return Expression.Assign(Expression.Property(Expression.Property(expDestination, destinationPropertyInfo), valueProperty), getValue);
                         }
 
                         return Expression.Default(typeof (void));
@@ -203,7 +203,7 @@ namespace VALNEVIK.ARLive.Dynamic
             /// </summary>
             public static void Map(TSource source, TDestination destination, IEnumerable<string> propertiesToIgnore = null)
             {
-                _mapperBuilder.PopertiesToIgnore = propertiesToIgnore;
+                _mapperBuilder.PropertiesToIgnore = propertiesToIgnore;
                 _mapperBuilder.Action(source, destination);
             }
         }
