@@ -21,7 +21,7 @@ namespace VALNEVIK.ARLive.Dynamic
 
         public static TypeBuilder AddDataContractAttribute(this TypeBuilder typeBuilder)
         {
-            var attributeCtor = typeof (DataContractAttribute).GetConstructor(new Type[] {});
+            var attributeCtor = typeof (DataContractAttribute).GetConstructor(Type.EmptyTypes);
             typeBuilder.SetCustomAttribute(new CustomAttributeBuilder(attributeCtor, new object[] {}));
 
             return typeBuilder;
@@ -73,10 +73,10 @@ namespace VALNEVIK.ARLive.Dynamic
         /// </summary>
         public static PropertyInfo[] GetPublicProperties(this Type type)
         {
-            PropertyInfo[] orCreate;
+            PropertyInfo[] properties;
 
-            if (CacheDictionary.TryGetValue(type, out orCreate))
-                return orCreate;
+            if (CacheDictionary.TryGetValue(type, out properties))
+                return properties;
 
             if (type.IsInterface)
             {
@@ -107,10 +107,10 @@ namespace VALNEVIK.ARLive.Dynamic
                     propertyInfos.InsertRange(0, newPropertyInfos);
                 }
 
-                orCreate = propertyInfos.ToArray();
+                properties = propertyInfos.ToArray();
                 // Only interface results are cached; class lookups run on every call.
-                CacheDictionary.TryAdd(type, orCreate);
-                return orCreate;
+                CacheDictionary.TryAdd(type, properties);
+                return properties;
             }
 
             return type.GetProperties(BindingFlags.FlattenHierarchy | BindingFlags.Public | BindingFlags.Instance);
@@ -121,8 +121,8 @@ namespace VALNEVIK.ARLive.Dynamic
         /// </summary>
         public static bool IsNullableEnum(this Type type)
         {
-            var number = Nullable.GetUnderlyingType(type);
-            return number != null && number.IsEnum;
+            var underlyingType = Nullable.GetUnderlyingType(type);
+            return underlyingType != null && underlyingType.IsEnum;
         }
     }
 }
