@@ -52,10 +52,9 @@ namespace VALNEVIK.ARLive.Dynamic
             var instanceProperties =
                 TypeMemberDiscoverer.GetAllProperties(instance.GetType(), BindingFlags.Instance | BindingFlags.Public)
                     .GroupBy(prop => prop.Name)
-                    .Select(g => new {Key = g.Key, Properties = g.Select(p => p).ToArray()}).ToDictionary(g => g.Key,
-                        g => g.Properties);
+                    .ToDictionary(g => g.Key, g => g.ToArray());
 
-            var dictionary =
+            return
                 TypeMemberDiscoverer.GetAllProperties(typeof (T), BindingFlags.Instance | BindingFlags.Public)
                     .Select(
                         propertyInfo =>
@@ -67,8 +66,6 @@ namespace VALNEVIK.ARLive.Dynamic
                     .Where(g => g.defaultValueAttribute != null)
                     .Select(g => new {Key = instanceProperties[g.propertyInfo.Name], g.defaultValueAttribute.Value}).ToDictionary(g => g.Key,
                         g => g.Value);
-
-            return dictionary;
         }
 
         /// <summary>
@@ -79,11 +76,11 @@ namespace VALNEVIK.ARLive.Dynamic
         {
             var instance = creator.CreateInstance();
 
-            foreach (var propertyInfos in defaultValues)
+            foreach (var defaultValue in defaultValues)
             {
-                foreach (var propertyInfo in propertyInfos.Key)
+                foreach (var propertyInfo in defaultValue.Key)
                 {
-                    propertyInfo.SetValue(instance, propertyInfos.Value);
+                    propertyInfo.SetValue(instance, defaultValue.Value);
                 }
             }
 
