@@ -49,8 +49,8 @@ namespace VALNEVIK.ARLive.Dynamic.Resolver
 
         static void Unpack(this string _this, out string typeName, out string huxleyAssemblyName)
         {
-            // The ordered prefix must be tested first because the two prefixes share no common
-            // start. Stripping the wrong length would corrupt the type name.
+            // Neither prefix starts with the other, so testing for the ordered one tells which
+            // length to strip. Stripping the wrong length would corrupt the type name.
             var prefixLength = _this.StartsWith(OrderedDynamicTypeNamePrefix)
                 ? OrderedDynamicTypeNamePrefix.Length
                 : DynamicTypeNamePrefix.Length;
@@ -93,13 +93,13 @@ namespace VALNEVIK.ARLive.Dynamic.Resolver
 
                 // This matches on the simple name and throws if no loaded assembly matches, so the
                 // contract assembly must already be loaded.
-                var huxleyAssemblyPath =
+                var huxleyAssembly =
                     AppDomain.CurrentDomain
                              .GetAssemblies()
                              .First(g => g.GetName().Name == huxleyAssemblyName);
 
                 var type = Type.GetType(string.Format("{0}, {1}", typeName
-                                                        , huxleyAssemblyPath.FullName));
+                                                        , huxleyAssembly.FullName));
 
                 var t = typeCreatorOpenGenericType.MakeGenericType(type);
                 // The static factory on the closed generic type is invoked, and the assembly of
